@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Client.Views.DayView;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Folders;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.Helpers;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+	/// <summary>
+	/// Loads calendar activities for a day view off the calling thread and reports each timeline's
+	/// result through the completion callback.
+	/// </summary>
+	public class GoogleCalendarDayViewLoader : IDayViewLoader
+	{
+		private readonly ITimelineEntityFactory _timelineEntityFactory;
+		private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+		public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory,
+			GoogleCalendarImporter googleCalendarImporter)
+		{
+			_timelineEntityFactory = timelineEntityFactory;
+			_googleCalendarImporter = googleCalendarImporter;
+		}
+
+		public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime,
+			DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+		{
+			ThreadHelper.QueueUserWorkItem(delegate
+			{
+				try
+				{
+					foreach (Timeline timelineKey in timelinesWithTimestamps.Keys)
+					{
+						try
+						{
+							// Each timeline gets its own callback with a one-entry dictionary, so
+							// one failing calendar account does not hide results already delivered
+							// for others.
+							onLoadComplete(new Timeline[1]
+							{
+								timelineKey
+							}.ToDictionary((Timeline a) => a, delegate
+							{
+								GoogleCalendarImporter googleCalendarImporter = _googleCalendarImporter;
+								// The cast assumes every key is a GoogleCalendarTimeline; any
+								// other timeline type throws here and is reported as that
+								// timeline's error.
+								string text = ((GoogleCalendarTimeline)timelineKey).TimelineKey;
+								return new DayViewLoadResult(
+									googleCalendarImporter.GetEvents(text, () =>
+										_timelineEntityFactory.Create<Group>(timelineKey),
+										() => _timelineEntityFactory.Create<Activity>(timelineKey),
+										((GoogleCalendarTimeline)timelineKey).CalendarsToShow, fromLocalTime,
+										toLocalTime), Array.Empty<Folder>(), null);
+							}), null);
+						}
+						catch (Exception obj)
+						{
+							// On failure the timeline maps to a null result with the exception, so
+							// the caller can show the error for just that timeline.
+							onLoadComplete(new Timeline[1]
+							{
+								timelineKey
+							}.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj);
+						}
+					}
+				}
+				catch (Exception obj2)
+				{
+					// Reached only if enumeration itself fails; every timeline, including ones
+					// already reported, gets a null result with the error.
+					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj2);
+				}
+			});
+		}
+	}
+}
