@@ -1,10 +1,10 @@
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Exchange365WS;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.Reporting.ActivityReport;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Reporting.ActivityReport;
+using Finkit.ManicTime.Shared.Helpers;
 using ManicTime.Office365Calendar;
 using ManicTime.Office365Calendar.Models;
 using System;
@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// Stored credentials take priority: when both UserPassword and UserName exist, the
         /// Exchange service is used and the Office 365 token is never consulted.
         /// </summary>
-        public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Oblatix.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
+        public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
         {
             object passwordObject;
             if (timeline.Properties.TryGetValue("UserPassword", out passwordObject))
@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// Builds activities from Office 365 items, clipping timed events to the shifted range and
         /// stretching all-day events over the whole range.
         /// </summary>
-        private static Activity[] CreateExchangeActivities(Func<Activity> getNewActivity, Func<Oblatix.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItem[] events, DateTime from, DateTime to, TimeSpan dayStartShift, Office365TimeZone office365timeZone)
+        private static Activity[] CreateExchangeActivities(Func<Activity> getNewActivity, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItem[] events, DateTime from, DateTime to, TimeSpan dayStartShift, Office365TimeZone office365timeZone)
         {
             var activities = new List<Activity>();
             // Throws if the mailbox time zone id is not known to this system.
@@ -65,7 +65,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var group = getNewGroup();
             group.DisplayName = group.DisplayKey = "Exchange";
             group.SourceId = "Exchange";
-            group.Color = Oblatix.ManicTime.Shared.Helpers.ColorHelper.RgbValuesToColor(0, 0, 204);
+            group.Color = Finkit.ManicTime.Shared.Helpers.ColorHelper.RgbValuesToColor(0, 0, 204);
 
             foreach (var eventItem in events)
             {
@@ -119,13 +119,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// Same mapping for Exchange Web Services items, whose times are converted with ToLocalTime
         /// instead of a mailbox time zone.
         /// </summary>
-        private static Activity[] CreateExchangeFailActivities(Func<Activity> getNewActivity, Func<Oblatix.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItemType[] events, DateTime from, DateTime to, TimeSpan dayStartShift)
+        private static Activity[] CreateExchangeFailActivities(Func<Activity> getNewActivity, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItemType[] events, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             var activities = new List<Activity>();
             var group = getNewGroup();
             group.DisplayName = group.DisplayKey = "Exchange";
             group.SourceId = "Exchange";
-            group.Color = Oblatix.ManicTime.Shared.Helpers.ColorHelper.RgbValuesToColor(0, 0, 204);
+            group.Color = Finkit.ManicTime.Shared.Helpers.ColorHelper.RgbValuesToColor(0, 0, 204);
 
             foreach (var eventItem in events)
             {

@@ -1,8 +1,8 @@
 namespace ClientPlugins.Timelines.ExchangeCalendar {
   using System;
-  using Oblatix.ManicTime.Plugins.Timelines;
-  using Oblatix.ManicTime.Shared.Activities;
-  using Oblatix.ManicTime.Shared.Extensions;
+  using Finkit.ManicTime.Plugins.Timelines;
+  using Finkit.ManicTime.Shared.Activities;
+  using Finkit.ManicTime.Shared.Extensions;
 
 
   /// <summary>

@@ -5,7 +5,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
   using System.Threading.Tasks;
   using ManicTime.Office365Calendar;
   using Microsoft.Identity.Client;
-  using Oblatix.ManicTime.Shared.Logging;
+  using Finkit.ManicTime.Shared.Logging;
 
 
   public static class AuthenticationConstants {

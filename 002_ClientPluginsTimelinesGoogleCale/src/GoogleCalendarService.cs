@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 #region using Declarations
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using System.Windows.Media;
 using System.Drawing;
 #endregion

@@ -1,5 +1,4 @@
 using ManicTime;
-using ManicTime.Api.Remoting;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -26,6 +26,11 @@ namespace Plugins.AutoCAD
             return string.Equals(application.ProcessName, "acad", StringComparison.CurrentCultureIgnoreCase);
         }
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            return GetOpenedDocument();
+        }
+
         /// <summary>
         /// Returns null when the active drawing has no full path, so nothing is recorded for it.
         /// </summary>
@@ -38,7 +43,7 @@ namespace Plugins.AutoCAD
             {
 
                 application = MarshalEx.GetActiveObject("AutoCAD.Application");
-                var document = application.GetPropertyValue("ActiveDocument");
+                var document = (object)application.GetPropertyValue("ActiveDocument");
                 var fullDocumentName = document.GetPropertyValue("FullName");
                 if (!string.IsNullOrEmpty(fullDocumentName))
                 {

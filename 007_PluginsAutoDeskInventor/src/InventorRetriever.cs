@@ -18,6 +18,12 @@ public class InventorRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "Inventor", StringComparison.OrdinalIgnoreCase);
     }
 
+    /// <inheritdoc />
+    protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
+    {
+        return ApplicationOnHandleResolveTimeout();
+    }
+
     private DocumentInfo? ApplicationOnHandleResolveTimeout()
     {
         DocumentInfo? info = null;

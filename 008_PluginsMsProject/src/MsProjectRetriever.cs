@@ -13,6 +13,9 @@ public class MsProjectRetriever : DocumentRetreiverBase
     protected override bool CheckForProcess(ApplicationInfo application)
         => string.Equals(application.ProcessName, "WINPROJ", StringComparison.OrdinalIgnoreCase);
 
+    protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
+        => GetActiveProject();
+
     private const uint RpcServerCallRetryLater = 0x8001010A;
 
     private DocumentInfo? GetActiveProject()

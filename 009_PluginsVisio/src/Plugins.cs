@@ -36,10 +36,15 @@ public class VisioRetriever : DocumentRetreiverBase
     protected override bool CheckForProcess(ApplicationInfo application)
     {
         // Matches the process name case-insensitively.
-        return String.Equals(application.ProcessName,"visio.exe",StringComparison.OrdinalIgnoreCase);
+        return String.Equals(application.ProcessName,"visio",StringComparison.OrdinalIgnoreCase);
     }
     
     private readonly Dictionary<string, DocumentInfo> _cachedDocuments = new ();
+
+    protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+    {
+        return GetDocumntInfoFromCom();
+    }
 
    
 
