@@ -1,3 +1,4 @@
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -11,5 +12,7 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
         // lifetime.
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        // Transient so each wizard run starts with a fresh view model.
+        services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
     }
 }
