@@ -6,10 +6,12 @@ namespace Tests;
 public static class ExampleHost
 {
     /// <summary>The command's output lines; without --data first, the host gets a new data folder.</summary>
-    public static string[] Run(string input, params string[] args)
+    public static string[] Run(string input, params string[] args) => Run(new StringReader(input), args);
+
+    public static string[] Run(TextReader input, params string[] args)
     {
         var output = new StringWriter();
-        Program.Run(args.FirstOrDefault() == "--data" ? args : ["--data", NewFolder(), .. args], new StringReader(input), output);
+        Program.Run(args.FirstOrDefault() == "--data" ? args : ["--data", NewFolder(), .. args], input, output);
         return output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
     }
 
