@@ -6,6 +6,7 @@ using Finkit.ManicTime.Client.ActivityTimelines;
 using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
@@ -29,6 +30,7 @@ public class PluginHost
         services.AddSingleton<ITimelineEntityFactory>(Registry);
         services.AddSingleton<ITranslator>(Translation.Current);
         services.AddSingleton<TimelinesMessageClient>();
+        services.AddSingleton<IPE, PE>();
 
         var noServices = new ServiceCollection().BuildServiceProvider();
         var plugins = new List<(Type Type, PluginContext Context)>();

@@ -1,10 +1,7 @@
+using System;
 using System.Collections.Generic;
-using System.Text.Json;
-using Finkit.ManicTime.Client.Extensions;
+using System.Linq;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Plugins.AppSettings;
-using Finkit.ManicTime.Common.Logging;
-using Finkit.ManicTime.Common.Servers.AbstractProvider;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
@@ -12,9 +9,7 @@ using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
-using Finkit.ManicTime.Shared.Services;
 using Microsoft.Identity.Client;
-using ClientPlugins.Settings;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Finkit.ManicTime.Shared.Time;
 
@@ -23,8 +18,8 @@ using Finkit.ManicTime.Shared.Time;
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
     /// <summary>
-    /// Activity fetcher for a calendar timeline; the constructor's dependencies are stored but the
-    /// enumeration below reads none of them.
+    /// Activity fetcher for a calendar timeline: imports one requested day at a time, newest day
+    /// first.
     /// </summary>
     public class ExchangeCalendarActivityFetcher : IActivityFetcher
     {
@@ -45,13 +40,33 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         }
 
         /// <summary>
-        /// Because this is an iterator, nothing runs until the caller enumerates, and every call
-        /// yields an empty sequence whatever the range, query or node behavior.
+        /// Because this is an iterator, nothing runs until the caller enumerates; the query and node
+        /// behavior are not used.
         /// </summary>
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
             DefaultNodeBehavior defaultNodeBehavior)
         {
-            yield break;
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+            {
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            }
+            var dayStartShift = (TimeSpan)_globalAppSettings.GetSnapshot().GetDayStartShift();
+            // Walks days from endDate down to startDate inclusive, each day's bounds moved by the
+            // day-start shift.
+            for (var date = endDate; date >= startDate; date--)
+            {
+                var events = ExchangeCalendarImporter.GetEvents(exchangeTimeline,
+                    () => _timelineEntityFactory.Create<Group>(timeline),
+                    () => _timelineEntityFactory.Create<Activity>(timeline),
+                    WindowsDayStartShiftHelper.AsStartDateTime(date, dayStartShift),
+                    WindowsDayStartShiftHelper.AsEndDateTime(date, dayStartShift),
+                    _office365CalenderService, _iIpe.Decrypt, dayStartShift);
+                foreach (var activity in events.OrderByDescending(a => a.EndTime))
+                {
+                    yield return activity;
+                }
+            }
         }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using Finkit.ManicTime.Client.Extensions;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common.Servers.AbstractProvider;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
@@ -12,11 +10,8 @@ using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Extensions;
 using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.Services;
 using Microsoft.Identity.Client;
-using ClientPlugins.Settings;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 
 #pragma warning disable 612
@@ -55,12 +50,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 var loadResults = new Dictionary<Timeline, DayViewLoadResult>();
                 try
                 {
-                    // One shared empty array is reused for every timeline's result, so each
-                    // timeline currently reports no activities.
-                    Activity[] activities = Array.Empty<Activity>();
-                    
+                    var dayStartShift = (TimeSpan)_globalAppSettings.GetSnapshot().GetDayStartShift();
+
                     foreach (Timeline timeline in timelinesWithTimestamps.Keys)
                     {
+                        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                        // A timeline signed in through Office 365 hands its saved token to the
+                        // shared credentials that the calendar service reads.
+                        if (exchangeTimeline.AccessToken != null)
+                        {
+                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+                        }
                         // The lambdas capture the loop variable; C# foreach gives each iteration
                         // its own variable, so each timeline's factories create entities for that
                         // timeline.
@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         timeline.CreateActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
                         // Keys come from the input dictionary, so there is exactly one result per
                         // timeline and no duplicates.
-                        loadResults[timeline] = new DayViewLoadResult(activities, Array.Empty<Folder>(), null);
+                        loadResults[timeline] = new DayViewLoadResult(ExchangeCalendarImporter.GetEvents(exchangeTimeline, timeline.FindGroup, timeline.CreateActivity, fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift), Array.Empty<Folder>(), null);
                     }
                     // On success the exception argument is always null.
                     onLoadComplete(loadResults, null);

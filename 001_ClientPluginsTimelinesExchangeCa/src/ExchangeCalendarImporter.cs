@@ -136,6 +136,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     continue;
                 }
 
+                // Timed events that do not overlap the range, such as those of the neighbouring
+                // fetched days, are skipped.
+                if (!eventItem.IsAllDayEvent && (eventItem.End.ToLocalTime() <= from || eventItem.Start.ToLocalTime() >= to))
+                {
+                    continue;
+                }
+
                 var activity = getNewActivity();
                 activity.SourceId = eventItem.ItemId.Id;
                 // Categories are joined with ", " here but with "; " for Office 365 items.
@@ -149,8 +156,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    // Timed events are clipped to the range; no overlap check is made, so an event
-                    // wholly outside the range keeps clipped times.
+                    // Timed events are clipped to the range.
                     activity.StartTime = from > eventItem.Start.ToLocalTime() ? from : eventItem.Start.ToLocalTime();
                     activity.EndTime = to < eventItem.End.ToLocalTime() ? to : eventItem.End.ToLocalTime();
                 }

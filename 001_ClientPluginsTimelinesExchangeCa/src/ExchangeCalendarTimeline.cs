@@ -1,8 +1,6 @@
 namespace ClientPlugins.Timelines.ExchangeCalendar {
   using System;
   using Finkit.ManicTime.Plugins.Timelines;
-  using Finkit.ManicTime.Shared.Activities;
-  using Finkit.ManicTime.Shared.Extensions;
 
 
   /// <summary>
@@ -10,6 +8,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar {
   /// loses previously stored values.
   /// </summary>
   public class ExchangeCalendarTimeline : Timeline {
+    /// <summary>
+    /// The colour of a new timeline, the blue of the importer's "Exchange" group.
+    /// </summary>
+    public const int DefaultColor = unchecked((int)0xFF0000CC);
+
     public int Color {
       get => this.GetPropertyValueOrDefault<int>(nameof(this.Color));
 

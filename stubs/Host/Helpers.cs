@@ -44,8 +44,8 @@ namespace Finkit.ManicTime.Shared.Helpers
 
     public static class ColorHelper
     {
-        /// <summary>Packs the channels as 0xRRGGBB.</summary>
-        public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
+        /// <summary>Packs the channels as an opaque ARGB value, 0xFFRRGGBB.</summary>
+        public static int RgbValuesToColor(int red, int green, int blue) => unchecked((int)0xFF000000) | (red << 16) | (green << 8) | blue;
 
         /// <summary>Reads "#RRGGBB" (or "#AARRGGBB") as an opaque (or given) ARGB value.</summary>
         public static int ToArgb(string color)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +14,7 @@ using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
@@ -230,9 +232,46 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         }
         else
         {
-            color = Office365CalendarTimeline.DefaultColor;
+            color = ExchangeCalendarTimeline.DefaultColor;
         }
         return color;
+    }
+
+    /// <summary>
+    /// Runs synchronously despite its name: it reads the outcome of the last connection test and,
+    /// when that succeeded, saves the page into a new or the edited timeline.
+    /// </summary>
+    private bool TestConnectionCommandAsync()
+    {
+        if (!IsAuthSuccess)
+        {
+            return false;
+        }
+
+        var timeline = State.EditedTimeline == null
+            ? (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, "")
+            : (ExchangeCalendarTimeline)State.EditedTimeline;
+        timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["ExchangeCalendarTimelineName"] : Title;
+        // Read back in seconds, the unit OnViewLoaded shows it in.
+        timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+        timeline.Color = GetTimelineColor();
+        // The signed-in credentials, stored as Office365CalendarService stores a renewed token.
+        timeline.AccessToken = _credentials.AccessToken;
+        timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
+        timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(a => (int)a).ToArray();
+        timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+        if (State.EditedTimeline == null)
+        {
+            timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+            timeline.SourceAddress = "";
+            State.AddTimeline(timeline);
+        }
+        else
+        {
+            State.UpdateTimeline(timeline);
+        }
+        return true;
     }
 
     public override WizardModel<TimelineEditorWizardState> GetNextPage()

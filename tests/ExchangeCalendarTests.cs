@@ -1,0 +1,61 @@
+namespace Tests;
+
+public class ExchangeCalendarTests
+{
+    private const string Type = "ManicTime/ExchangeCalendar";
+
+    public ExchangeCalendarTests() => CalendarServerSettings.Apply();
+
+    private static string[] Day(string timeline) =>
+        ExampleHost.Run("", "day", Type, ExampleHost.TimelineFile(timeline), "2026-12-14T00:00", "2026-12-15T00:00");
+
+    private static string Token(string token) =>
+        $$"""{"DisplayName": "Mailbox", "AccessToken": "{{token}}", "ValidUntilUtc": "2099-01-01T00:00:00Z", "SerializedTokenCache": [200, 300]}""";
+
+    [Fact]
+    public void PluginsListsTheTimelineAndSourceType()
+    {
+        var lines = ExampleHost.Run("", "plugins");
+
+        Assert.Contains($"timeline type {Type} \"ManicTime.Plugin.Timelines.ExchangeCalendar.NameShort\", multiple instances", lines);
+        Assert.Contains($"source type {Type} \"ManicTime.Plugin.Timelines.ExchangeCalendar.Name.Exchange\": loader ExchangeCalendarDayViewLoader, " +
+                        "fetcher ExchangeCalendarActivityFetcher, wizard AddExchangeCalendarSourceTimelineViewModel", lines);
+    }
+
+    [Fact]
+    public void DayThroughTheSavedToken()
+    {
+        Assert.Equal([
+            "2026-12-14 09:00  2026-12-14 09:30  [Exchange]  Standup [Room 1] (Categories: Team; Daily)",
+            "2026-12-14 23:00  2026-12-15 00:00  [Exchange]  Late review",
+            "2026-12-14 00:00  2026-12-15 00:00  [Exchange]  Conference (Categories: Travel)"], Day(Token("graph-token")));
+        Assert.Equal(["Mailbox: error: HttpRequestException: Response status code does not indicate success: 401 (Unauthorized)."], Day(Token("wrong")));
+    }
+
+    [Fact]
+    public void DayThroughTheStoredPassword()
+    {
+        const string timeline = """{"DisplayName": "Mailbox", "UserName": "ann@example.com", "UserPassword": "c2VjcmV0"}""";
+
+        Assert.Equal([
+            "2026-12-14 11:00  2026-12-14 12:00  [Exchange]  Budget [Room 2] (Categories: Finance, Q4)",
+            "2026-12-14 00:00  2026-12-15 00:00  [Exchange]  Offsite"], Day(timeline));
+        Assert.Equal(["Mailbox: error: HttpRequestException: Response status code does not indicate success: 401 (Unauthorized)."],
+            Day(timeline.Replace("c2VjcmV0", "d3Jvbmc=")));
+    }
+
+    [Fact]
+    public void FetchGoesDayByDayNewestFirst()
+    {
+        var lines = ExampleHost.Run("", "fetch", Type, ExampleHost.TimelineFile(Token("graph-token")), "20261213", "20261215");
+
+        Assert.Equal([
+            "2026-12-15 10:00  2026-12-15 11:00  [Exchange]  Retro",
+            "2026-12-15 00:00  2026-12-15 01:00  [Exchange]  Late review",
+            "2026-12-14 23:00  2026-12-15 00:00  [Exchange]  Late review",
+            "2026-12-14 00:00  2026-12-15 00:00  [Exchange]  Conference (Categories: Travel)",
+            "2026-12-14 09:00  2026-12-14 09:30  [Exchange]  Standup [Room 1] (Categories: Team; Daily)",
+            "2026-12-13 00:00  2026-12-14 00:00  [Exchange]  Holiday",
+            "2026-12-13 14:00  2026-12-13 15:00  [Exchange]  Planning"], lines);
+    }
+}
