@@ -4,6 +4,8 @@ using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 namespace ClientPlugins.Timelines.GoogleCalendar;
 
 
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Plugins;
@@ -28,6 +30,20 @@ public class GoogleCalendarPlugin
        public const string TimelineTypeName = "ManicTime/GoogleCalendar";
 
     private const string GoogleCalendarPluginName = "ManicTime.Plugin.GoogleCalendar.Name";
+
+    public GoogleCalendarPlugin(ITranslator translator, ITimelineTypeRegistry timelineTypeRegistry, ISourceTypeRegistry sourceTypeRegistry, PluginContext pluginContext, GoogleCalendarDayViewLoader loader, Func<AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel, GoogleCalendarActivityFetcher googleCalendarActivityFetcher)
+    {
+        // Multiple instances are allowed so several accounts can each have their own timeline.
+        var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(GoogleCalendarPluginName)).WithAllowMultipleInstances(true);
+        timelineTypeRegistry.RegisterTimeline(timelineType);
+        timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, TimelineTypeName, "Fetch google calendar", timeline => timeline.TimelineType.GetDefaultDisplayName()));
+        timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity());
+
+        sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
+        sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, createAddGoogleCalendarTimelineViewModel);
+        sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, googleCalendarActivityFetcher);
+        sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(GoogleCalendarPluginName), 10).WithHelpTopic(WebTopics.HelpAddGoogleTimeline));
+    }
 }
 
 public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
@@ -52,5 +68,7 @@ public class GoogleCalendarPluginServiceConfigurator : IServiceConfigurator
         services.AddSingleton<GoogleCalendarDayViewLoader>();
         services.AddSingleton<GoogleCalendarImporter>();
         services.AddSingleton<GoogleCalendarActivityFetcher>();
+        // Transient so each wizard run starts with a fresh view model.
+        services.AddTransient<AddGoogleCalendarTimelineViewModel>();
     }
 }

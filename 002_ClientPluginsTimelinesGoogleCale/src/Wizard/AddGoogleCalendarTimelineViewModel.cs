@@ -238,9 +238,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 // A new timeline without a successful sign-in is not saved.
                 if (userCredential == null)
                     return false;
-                edited = (GoogleCalendarTimeline)timelineFactory.Create(nameof(GoogleCalendarTimeline), "");
+                edited = (GoogleCalendarTimeline)timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, "");
                 edited.TimelineKey = googleUserKey;
-                edited.SourceTypeName = nameof(GoogleCalendarTimeline);
+                edited.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
                 edited.SourceAddress = "";
             }
             else
