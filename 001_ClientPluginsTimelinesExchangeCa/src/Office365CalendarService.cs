@@ -72,18 +72,26 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void SaveTokenToTimeline(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = _globCredentials.AccessToken;
-            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globCredentials.ValidUntilUtc);
-            // Each cache byte is widened to an int element, so byte 200 is stored as 200. The
-            // array length stays the same.
-            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(a => (int)a).ToArray();
-            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
+            StoreCredentialsOnTimeline(timeline);
 
             // Blocks until the server returns the saved timeline. The caller's thread waits here.
             var timelineFromServer = _timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result;
             // Takes the timestamp the server assigned, so the local timeline matches the stored
             // copy for any later save.
             timeline.Timestamp = timelineFromServer.Timestamp;
+        }
+
+        /// <summary>
+        /// Writes the shared credentials into the timeline's properties, without saving it.
+        /// </summary>
+        internal void StoreCredentialsOnTimeline(ExchangeCalendarTimeline timeline)
+        {
+            timeline.AccessToken = _globCredentials.AccessToken;
+            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globCredentials.ValidUntilUtc);
+            // Each cache byte is widened to an int element, so byte 200 is stored as 200. The
+            // array length stays the same.
+            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(a => (int)a).ToArray();
+            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
         }
     }
 }

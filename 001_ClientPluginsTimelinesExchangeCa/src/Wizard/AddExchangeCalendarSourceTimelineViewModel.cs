@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,7 +13,6 @@ using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard;
@@ -256,10 +254,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
         timeline.Color = GetTimelineColor();
         // The signed-in credentials, stored as Office365CalendarService stores a renewed token.
-        timeline.AccessToken = _credentials.AccessToken;
-        timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
-        timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(a => (int)a).ToArray();
-        timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+        _office365CalendarService.StoreCredentialsOnTimeline(timeline);
 
         if (State.EditedTimeline == null)
         {
