@@ -50,7 +50,7 @@ public static class Program
                 case ["day", var type, var json, var from, var to]:
                     return LoadDay(host, CreateTimeline(host, type, json), ParseTime(from), ParseTime(to), output);
                 case ["fetch", var type, var json, var start, var end]:
-                    return Fetch(host, CreateTimeline(host, type, json), int.Parse(start), int.Parse(end), output);
+                    return Fetch(host, CreateTimeline(host, type, json), DayNumber(start), DayNumber(end), output);
                 default:
                     return Fail(output, Usage);
             }
@@ -173,6 +173,9 @@ public static class Program
 
     private static void Print(Activity activity, TextWriter output) =>
         output.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm}  {activity.EndTime:yyyy-MM-dd HH:mm}  [{activity.Group?.DisplayName}]  {activity.DisplayName}");
+
+    /// <summary>The host's int date for a day given as yyyyMMdd: its day number.</summary>
+    private static int DayNumber(string text) => DateOnly.ParseExact(text, "yyyyMMdd", CultureInfo.InvariantCulture).DayNumber;
 
     private static DateTime ParseTime(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal);
 

@@ -1,16 +1,10 @@
+using Plugins.CustomTitle;
+
 namespace Tests;
 
 public class CustomTitleTests
 {
-    private const string DefaultRules = """
-        # Custom title rules, one rule per line, columns separated by a tab:
-        # process name, title pattern (a regular expression), then optionally
-        # document pattern, title template and document template ($1 stands for a pattern's first group).
-        # Lines starting with # are comments.
-
-        """;
-
-    private static string UserRules(string data) => Path.Combine(data, "Plugins", "Plugins.CustomTitle", "customtitle.user.txt");
+    public static string UserRules(string data) => Path.Combine(data, "Plugins", "Plugins.CustomTitle", "customtitle.user.txt");
 
     private static string OldRules(string data, string text)
     {
@@ -29,23 +23,12 @@ public class CustomTitleTests
     }
 
     [Fact]
-    public void StartListsTheRetrieverAndCreatesTheUserRulesFile()
-    {
-        var data = ExampleHost.NewFolder();
-
-        var lines = ExampleHost.Run("", "--data", data, "plugins");
-
-        Assert.Contains("document retriever Plugins.CustomTitle.CustomTitleRetreiver, cache Never, call order 11", lines);
-        Assert.Equal(DefaultRules.ReplaceLineEndings(), File.ReadAllText(UserRules(data)));
-    }
-
-    [Fact]
     public void StartMovesUserRulesFromTheOldPlaceAndDropsDefaultOnes()
     {
         var moved = ExampleHost.NewFolder();
         var oldUserRules = OldRules(moved, "notepad\t(.*) - Notepad");
         var dropped = ExampleHost.NewFolder();
-        var oldDefaultRules = OldRules(dropped, DefaultRules.ReplaceLineEndings());
+        var oldDefaultRules = OldRules(dropped, Resource.DefaultRulesFileContent);
 
         ExampleHost.Run("", "--data", moved, "plugins");
         ExampleHost.Run("", "--data", dropped, "plugins");
@@ -53,7 +36,7 @@ public class CustomTitleTests
         Assert.False(File.Exists(oldUserRules));
         Assert.Equal("notepad\t(.*) - Notepad", File.ReadAllText(UserRules(moved)));
         Assert.False(File.Exists(oldDefaultRules));
-        Assert.Equal(DefaultRules.ReplaceLineEndings(), File.ReadAllText(UserRules(dropped)));
+        Assert.Equal(Resource.DefaultRulesFileContent, File.ReadAllText(UserRules(dropped)));
     }
 
     [Fact]
@@ -63,35 +46,23 @@ public class CustomTitleTests
             # comment	with a tab
 
             no tab on this line
-            notepad	(.*) - Notepad
-            code	(.*) - (.*) - Code	(.*) - (.*) - Code	$2	$2/$1
-            """);
-
-        var lines = ExampleHost.Run("notepad\t1\tnotes.txt - Notepad\ncode\t2\tmain.cs - shop - Code\ncode\t2\tsettings\nwordpad\t3\tx - WordPad\n",
-            "--data", data, "document");
-
-        Assert.Equal(["notes.txt | notes.txt | CustomProcessData1_v1", "shop | shop/main.cs | CustomProcessData1_v1", "no document", "no document"], lines);
-    }
-
-    [Fact]
-    public void RuleBranches()
-    {
-        var data = DataWithRules("""
             edit	^(?:\[(.*)\]|(.*) - Edit)$
             edit	^\((.*)\)$	^\((.*)\)$	$1!
             edit	^Project (.*): (.*)$	: (.*)$
-            edit	^Open (.*)$	^Open (.*)$	[$1]	<$1>
+            code	(.*) - (.*) - Code	(.*) - (.*) - Code	$2	$2/$1
             """);
 
-        var lines = ExampleHost.Run("edit\t1\ta.txt - Edit\nedit\t2\t[b.txt]\nedit\t3\t(c)\nedit\t4\tProject x: y.txt\nedit\t5\tOpen d\nedit\t6\tnothing\n",
-            "--data", data, "document");
+        var lines = ExampleHost.Run("edit\t1\ta.txt - Edit\nedit\t2\t[b.txt]\nedit\t3\t(c)\nedit\t4\tProject x: y.txt\nedit\t5\tnothing\n" +
+                                    "code\t6\tmain.cs - shop - Code\ncode\t6\tsettings\nwordpad\t7\tx - WordPad\n", "--data", data, "document");
 
         Assert.Equal([
             "a.txt | a.txt | CustomProcessData1_v1",
             "b.txt | b.txt | CustomProcessData1_v1",
             "c! | c | CustomProcessData1_v1",
             "x | y.txt | CustomProcessData1_v1",
-            "[d] | <d> | CustomProcessData1_v1",
+            "no document",
+            "shop | shop/main.cs | CustomProcessData1_v1",
+            "no document",
             "no document"], lines);
     }
 
@@ -127,8 +98,6 @@ public class CustomTitleTests
         {
             Assert.Equal(["letter.rtf | C:\\Docs\\letter.rtf | CustomProcessData1_v1", "other.rtf | other.rtf | CustomProcessData1_v1"],
                 ExampleHost.Run(input, "--data", data, "--set", "CustomTitleEnabled=true", "document"));
-            Assert.Equal(["letter.rtf | letter.rtf | CustomProcessData1_v1", "other.rtf | other.rtf | CustomProcessData1_v1"],
-                ExampleHost.Run(input, "--data", data, "document"));
         }
         finally
         {

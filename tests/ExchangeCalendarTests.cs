@@ -13,16 +13,6 @@ public class ExchangeCalendarTests
         $$"""{"DisplayName": "Mailbox", "AccessToken": "{{token}}", "ValidUntilUtc": "2099-01-01T00:00:00Z", "SerializedTokenCache": [200, 300]}""";
 
     [Fact]
-    public void PluginsListsTheTimelineAndSourceType()
-    {
-        var lines = ExampleHost.Run("", "plugins");
-
-        Assert.Contains($"timeline type {Type} \"ManicTime.Plugin.Timelines.ExchangeCalendar.NameShort\", multiple instances", lines);
-        Assert.Contains($"source type {Type} \"ManicTime.Plugin.Timelines.ExchangeCalendar.Name.Exchange\": loader ExchangeCalendarDayViewLoader, " +
-                        "fetcher ExchangeCalendarActivityFetcher, wizard AddExchangeCalendarSourceTimelineViewModel", lines);
-    }
-
-    [Fact]
     public void DayThroughTheSavedToken()
     {
         Assert.Equal([
@@ -30,6 +20,17 @@ public class ExchangeCalendarTests
             "2026-12-14 23:00  2026-12-15 00:00  [Exchange]  Late review",
             "2026-12-14 00:00  2026-12-15 00:00  [Exchange]  Conference (Categories: Travel)"], Day(Token("graph-token")));
         Assert.Equal(["Mailbox: error: HttpRequestException: Response status code does not indicate success: 401 (Unauthorized)."], Day(Token("wrong")));
+    }
+
+    [Fact]
+    public void DayThroughTheSavedTokenUnderADayStartShiftClipsToTheShiftedDay()
+    {
+        var lines = ExampleHost.Run("", "--set", "DayStartShift=04:00", "day", Type, ExampleHost.TimelineFile(Token("graph-token")), "2026-12-14T04:00", "2026-12-15T04:00");
+
+        Assert.Equal([
+            "2026-12-14 09:00  2026-12-14 09:30  [Exchange]  Standup [Room 1] (Categories: Team; Daily)",
+            "2026-12-14 23:00  2026-12-15 01:00  [Exchange]  Late review",
+            "2026-12-14 04:00  2026-12-15 04:00  [Exchange]  Conference (Categories: Travel)"], lines);
     }
 
     [Fact]

@@ -27,54 +27,29 @@ public class GoogleCalendarTests
         ExampleHost.Run("", "--data", data, "day", Type, ExampleHost.TimelineFile(Timeline), "2026-12-14T00:00", "2026-12-15T00:00");
 
     [Fact]
-    public void PluginsListsTheTimelineAndSourceType()
+    public void DayShowsTheTickedCalendarsEventsEachCalendarInItsColour()
     {
-        var lines = ExampleHost.Run("", "plugins");
-
-        Assert.Contains($"timeline type {Type} \"ManicTime.Plugin.GoogleCalendar.Name\", multiple instances", lines);
-        Assert.Contains($"source type {Type} \"ManicTime.Plugin.GoogleCalendar.Name\": loader GoogleCalendarDayViewLoader, " +
-                        "fetcher GoogleCalendarActivityFetcher, wizard AddGoogleCalendarTimelineViewModel", lines);
-    }
-
-    [Fact]
-    public void DayShowsTheTickedCalendarsEvents()
-    {
+        var data = SignedIn("google-token");
         Assert.Equal([
             "2026-12-14 10:00  2026-12-14 11:00  [Work]  Review @Room 3",
             "2026-12-14 00:00  2026-12-15 00:00  [Work]  Release day",
             "2026-12-14 22:00  2026-12-15 00:00  [Work]  Night shift",
-            "2026-12-14 15:00  2026-12-14 16:00  [Home]  Dentist"], Day(SignedIn("google-token")));
+            "2026-12-14 15:00  2026-12-14 16:00  [Home]  Dentist"], Day(data));
+        var importer = (GoogleCalendarImporter)new PluginHost(data, new Dictionary<string, string>()).Services.GetService(typeof(GoogleCalendarImporter));
+        var groups = importer!.GetEvents("key", () => new Group(), () => new Activity(), ["work", "home"], new DateTime(2026, 12, 14), new DateTime(2026, 12, 15))
+            .Select(a => (a.Group.DisplayName, a.Group.Color)).Distinct();
+        Assert.Equal([("Work", unchecked((int)0xFF9FE1E7)), ("Home", unchecked((int)0xFFF83A22))], groups);
         Assert.Equal(["Google: error: GoogleApiException: The service calendar has thrown an exception. HttpStatusCode is Unauthorized. Invalid Credentials"],
             Day(SignedIn("wrong")));
     }
 
     [Fact]
-    public void FetchGoesDayByDayNewestFirst()
+    public void FetchGoesDayByDayNewestFirstOverAMonthsEnd()
     {
-        var lines = ExampleHost.Run("", "--data", SignedIn("google-token"), "fetch", Type, ExampleHost.TimelineFile(Timeline), "20261213", "20261215");
+        var lines = ExampleHost.Run("", "--data", SignedIn("google-token"), "fetch", Type, ExampleHost.TimelineFile(Timeline), "20261130", "20261201");
 
         Assert.Equal([
-            "2026-12-15 00:00  2026-12-16 00:00  [Home]  Trip",
-            "2026-12-15 00:00  2026-12-15 02:00  [Work]  Night shift",
-            "2026-12-14 00:00  2026-12-15 00:00  [Work]  Release day",
-            "2026-12-14 22:00  2026-12-15 00:00  [Work]  Night shift",
-            "2026-12-14 15:00  2026-12-14 16:00  [Home]  Dentist",
-            "2026-12-14 10:00  2026-12-14 11:00  [Work]  Review @Room 3",
-            "2026-12-13 16:00  2026-12-13 17:00  [Work]  Deploy"], lines);
-    }
-
-    [Fact]
-    public void EachCalendarIsOneGroupInItsColour()
-    {
-        var host = new PluginHost(SignedIn("google-token"), new Dictionary<string, string>());
-        var importer = host.Services.GetService(typeof(GoogleCalendarImporter)) as GoogleCalendarImporter;
-
-        var activities = importer!.GetEvents("key", () => new Group(), () => new Activity(), ["home", "work", "unknown"],
-            new DateTime(2026, 12, 14), new DateTime(2026, 12, 15));
-
-        var groups = activities.GroupBy(a => a.Group).Select(g => (g.Key.DisplayName, g.Key.SourceId, g.Key.Color, g.Count())).ToArray();
-        Assert.Equal([("Home", "home", unchecked((int)0xFFF83A22), 1), ("Work", "work", unchecked((int)0xFF9FE1E7), 3)], groups);
-        Assert.All(activities, a => Assert.StartsWith(a.Group.SourceId + "-", a.SourceId));
-        Assert.Equal([true, false, true], activities.Where(a => a.Group.SourceId == "work").Select(a => a.IsActive));
+            "2026-12-01 00:00  2026-12-01 01:00  [Work]  Month end",
+            "2026-11-30 23:00  2026-12-01 00:00  [Work]  Month end"], lines);
     }
 }

@@ -77,7 +77,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     continue;
                 }
 
-                var time = CalendarItemService.GetTimes(eventItem, timeZone, from.GetShiftedTime(dayStartShift), to.GetShiftedTime(dayStartShift));
+                var time = CalendarItemService.GetTimes(eventItem, timeZone, from, to);
                 // A null time means the timed event falls outside the range; all-day events skip
                 // this test because their times come from from and to.
                 if (!eventItem.IsAllDay && time == null)

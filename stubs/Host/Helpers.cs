@@ -58,13 +58,13 @@ namespace Finkit.ManicTime.Shared.Helpers
 
     public static class RandomColorGenerator
     {
-        /// <summary>A colour (0xRRGGBB) picked by a stable hash of the text, so the same text always gets the same colour.</summary>
+        /// <summary>An opaque colour (0xAARRGGBB) picked by a stable hash of the text, so the same text always gets the same colour.</summary>
         public static int GetRandomColor(string text)
         {
             var hash = 2166136261u;
             foreach (var c in text)
                 hash = (hash ^ c) * 16777619u;
-            return (int)(hash & 0xFFFFFF);
+            return (int)(hash | 0xFF000000);
         }
     }
 

@@ -107,9 +107,9 @@ namespace Finkit.ManicTime.Shared.Time
 {
     public static class WindowsDayStartShiftHelper
     {
-        /// <summary>The start of day yyyyMMdd, the shift after its midnight.</summary>
+        /// <summary>The start of the day with that day number (a count of days, one less is the day before), the shift after its midnight.</summary>
         public static DateTime AsStartDateTime(int date, TimeSpan dayStartShift) =>
-            DateTime.ParseExact(date.ToString(CultureInfo.InvariantCulture), "yyyyMMdd", CultureInfo.InvariantCulture) + dayStartShift;
+            DateOnly.FromDayNumber(date).ToDateTime(TimeOnly.MinValue) + dayStartShift;
 
         public static DateTime AsEndDateTime(int date, TimeSpan dayStartShift) => AsStartDateTime(date, dayStartShift).AddDays(1);
     }

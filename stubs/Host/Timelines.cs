@@ -151,8 +151,7 @@ namespace Finkit.ManicTime.Shared.ManicTimeGrammar
 {
     public enum DefaultNodeBehavior
     {
-        Include,
-        Exclude
+        Include
     }
 }
 
@@ -194,33 +193,16 @@ namespace Finkit.ManicTime.Client.ActivityTimelines
         {
             Name = name;
             GetName = getName;
-            Order = order;
         }
 
         public string Name { get; }
         public Func<string> GetName { get; }
-        public int Order { get; }
-        public string HelpTopic { get; private set; }
-        public string Icon32Path { get; private set; }
-        public Func<string> GetDescription { get; private set; }
 
-        public SourceType WithHelpTopic(string helpTopic)
-        {
-            HelpTopic = helpTopic;
-            return this;
-        }
+        public SourceType WithHelpTopic(string helpTopic) => this;
 
-        public SourceType WithIcon32Path(string icon32Path)
-        {
-            Icon32Path = icon32Path;
-            return this;
-        }
+        public SourceType WithIcon32Path(string icon32Path) => this;
 
-        public SourceType WithGetDescription(Func<string> getDescription)
-        {
-            GetDescription = getDescription;
-            return this;
-        }
+        public SourceType WithGetDescription(Func<string> getDescription) => this;
     }
 
     public interface ITimelineTypeRegistry
@@ -289,21 +271,14 @@ namespace Finkit.ManicTime.Client.Timelines.Messaging
 {
     using Finkit.ManicTime.Plugins.Timelines;
 
-    /// <summary>Keeps saved timelines as the host's timeline store would, each save with a new timestamp.</summary>
+    /// <summary>Saves timelines as the host's timeline store would, each save with a new timestamp.</summary>
     public class TimelinesMessageClient
     {
         private long _lastTimestamp;
 
-        public List<Timeline> SavedTimelines { get; } = new();
-
         public Task<Timeline> SaveTimeline(Timeline timeline, CancellationToken cancellationToken)
         {
-            lock (SavedTimelines)
-            {
-                if (!SavedTimelines.Contains(timeline))
-                    SavedTimelines.Add(timeline);
-                timeline.Timestamp = ++_lastTimestamp;
-            }
+            timeline.Timestamp = Interlocked.Increment(ref _lastTimestamp);
             return Task.FromResult(timeline);
         }
     }

@@ -17,7 +17,6 @@ namespace Finkit.ManicTime.Client.Views
 
     public enum MessageButtons
     {
-        Ok,
         Cancel
     }
 
@@ -129,14 +128,12 @@ namespace Finkit.ManicTime.Common.Helpers.Core
 
 namespace Finkit.ManicTime.Common.Localization
 {
-    /// <summary>The host's translated texts; a key with no text reads as itself.</summary>
+    /// <summary>The host's translated texts; here every key reads as itself.</summary>
     public class Translation : ITranslator
     {
         public static Translation Current { get; set; } = new();
 
-        public Dictionary<string, string> Texts { get; } = new();
-
-        public string this[string key] => Texts.TryGetValue(key, out var text) ? text : key;
+        public string this[string key] => key;
 
         public string GetTranslation(string key) => this[key];
     }

@@ -29,15 +29,12 @@ public class AutomaticDestination
 
     public AutomaticDestination(string sourceFile)
     {
-        SourceFile = sourceFile;
         using var root = RootStorage.OpenRead(sourceFile);
         using var stream = root.OpenStream("DestList");
         var data = new byte[stream.Length];
         stream.ReadExactly(data);
         DestListEntries = ReadEntries(data);
     }
-
-    public string SourceFile { get; }
 
     public List<DestListEntry> DestListEntries { get; }
 
