@@ -1,3 +1,7 @@
+using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
+using Example;
+using Finkit.ManicTime.Client.Views;
+
 namespace Tests;
 
 public class ExchangeCalendarTests
@@ -20,6 +24,23 @@ public class ExchangeCalendarTests
             "2026-12-14 23:00  2026-12-15 00:00  [Exchange]  Late review",
             "2026-12-14 00:00  2026-12-15 00:00  [Exchange]  Conference (Categories: Travel)"], Day(Token("graph-token")));
         Assert.Equal(["Mailbox: error: HttpRequestException: Response status code does not indicate success: 401 (Unauthorized)."], Day(Token("wrong")));
+        // A token that ran out a minute ago is renewed first; sign-in is not rebuilt here, so the renewal fails.
+        var expired = Token("graph-token").Replace("2099-01-01T00:00:00Z", DateTime.UtcNow.AddMinutes(-1).ToString("O"));
+        Assert.StartsWith("Mailbox: error: MsalClientException: ", Assert.Single(Day(expired)));
+    }
+
+    [Fact]
+    public void WizardShowsTheEditedTimelinesIntervalInMinutes()
+    {
+        var host = new PluginHost(ExampleHost.NewFolder(), new Dictionary<string, string>());
+        var timeline = host.Registry.Create(Type, "");
+        timeline.UpdateInterval = TimeSpan.FromMinutes(45);
+        var wizard = (AddExchangeCalendarSourceTimelineViewModel)host.Registry.AddTimelineViewModelFactories[Type]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = timeline };
+
+        wizard.OnViewLoaded(false);
+
+        Assert.Equal("45", wizard.UpdateInterval);
     }
 
     [Fact]

@@ -1,7 +1,10 @@
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Example;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
+using Google;
 
 namespace Tests;
 
@@ -51,5 +54,23 @@ public class GoogleCalendarTests
         Assert.Equal([
             "2026-12-01 00:00  2026-12-01 01:00  [Work]  Month end",
             "2026-11-30 23:00  2026-12-01 00:00  [Work]  Month end"], lines);
+    }
+
+    [Fact]
+    public async Task WizardEditingATimelineWhoseSignInIsRefusedShowsTheError()
+    {
+        var host = new PluginHost(SignedIn("wrong"), new Dictionary<string, string>());
+        var timeline = (GoogleCalendarTimeline)host.Registry.Create(Type, "");
+        timeline.TimelineKey = "key";
+        var wizard = (AddGoogleCalendarTimelineViewModel)host.Registry.AddTimelineViewModelFactories[GoogleCalendarPlugin.SourceTypeName]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = timeline };
+        var commandSet = new TaskCompletionSource();
+        wizard.AuthorizeCommand.CanExecuteChanged += (_, _) => commandSet.TrySetResult();
+
+        wizard.OnViewLoaded(false);
+
+        await commandSet.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.False(wizard.AuthorizeCommand.CanExecute);
+        Assert.IsType<GoogleApiException>(wizard.Error);
     }
 }

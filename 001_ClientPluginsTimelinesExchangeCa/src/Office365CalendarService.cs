@@ -54,7 +54,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private async Task CheckTokenRefreshAsync(ExchangeCalendarTimeline timeline, CancellationToken cancellationToken = default)
         {
-            if (_globCredentials.ValidUntilUtc < DateTime.UtcNow.AddMinutes(-2))
+            if (_globCredentials.ValidUntilUtc < DateTime.UtcNow.AddMinutes(2))
             {
                 // With no cached token there is nothing to renew silently, so a full sign-in runs
                 // instead.

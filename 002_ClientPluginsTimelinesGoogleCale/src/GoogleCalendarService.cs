@@ -70,22 +70,23 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             if (CalendarColors == null)
                 await LoadColorsAsync(timelineKey);
 
-            // Every call builds a new service and authorizes again, reusing the stored token.
-            var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
+            // Every call builds a new service and authorizes again, reusing the stored token; the
+            // service and its HTTP client are disposed when the call ends.
+            using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
 
             return await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors).ConfigureAwait(ConstantTables.GetInt(3) != 0);
         }
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
-            var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
+            using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
 
             return (await GoogleApiService.GetCalendarListAsync(service)).Items.Select(ToListItem).ToArray();
         }
 
         private async Task LoadColorsAsync(string timelineKey)
         {
-            var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
+            using var service = await CreateCalendarServiceAsync(timelineKey).ConfigureAwait(ConstantTables.GetInt(3) != 0);
             CalendarColors = await GoogleApiService.GetColorsAsync(service);
         }
 

@@ -67,7 +67,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         Group group = getNewGroup();
                         group.DisplayName = (cat.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, cat, Array.Empty<object>()).ToString());
                         // A category colour outside 0 to 25 throws ArgumentOutOfRangeException,
-                        // which is not a COMException and so ends the whole import.
+                        // which is caught below like a COMException, so the import still runs.
                         group.Color = OutlookGroups.MapOutlookColorToColor((int)cat.GetType().InvokeMember("Color", BindingFlags.GetProperty, null, cat, Array.Empty<object>()));
                         group.DisplayKey = group.DisplayName;
                         group.SourceId = group.DisplayName;
@@ -75,7 +75,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     }
                     Marshal.ReleaseComObject(categories);
                 }
-                catch (COMException)
+                catch (Exception ex) when (ex is COMException || ex is ArgumentOutOfRangeException)
                 {
                 }
                 // Overlap filter: an item is kept when it starts on or before the range end and
@@ -113,7 +113,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         // Timed items must overlap the range and have a positive length. All-day
                         // items are kept when they start on or before the shifted start date of
                         // 'from'.
-                        if ((!restrictIsAllday && restrictStart <= to && restrictEnd >= from && restrictStart < restrictEnd) ||
+                        if ((!restrictIsAllday && restrictStart < to && restrictEnd > from && restrictStart < restrictEnd) ||
                             (restrictIsAllday && restrictStart.FromUnshiftedDateTime() <= from.AsStartDate(dayStartShift)))
                         {
                             var restrictSubject = restrictItem.GetType().InvokeMember("Subject", BindingFlags.GetProperty, null, restrictItem, Array.Empty<object>()).ToString();
@@ -176,6 +176,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         Marshal.ReleaseComObject(restrictItem);
                         restrictItem = restrictItems.GetType().InvokeMember("GetNext", BindingFlags.InvokeMethod, null, restrictItems, null);
                     }
+                    Marshal.ReleaseComObject(restrictItems);
                     Marshal.ReleaseComObject(outlookItems);
                     Marshal.ReleaseComObject(calendarFolder);
                 }
@@ -236,7 +237,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 try
                 {
                     var defaultItemType = f.GetType().InvokeMember("DefaultItemType", BindingFlags.GetProperty, null, f, Array.Empty<object>());
-                    var name = f.GetType().InvokeMember("FolderPath", BindingFlags.GetProperty, null, f, Array.Empty<object>());
+                    var name = f.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, f, Array.Empty<object>());
                     // DefaultItemType 1 marks a calendar folder.
                     if ((int)defaultItemType == 1)
                     {

@@ -68,11 +68,11 @@ public class AcrobatRetreiver : DocumentRetreiverBase
                 var pdfFilepath = filePath.ToString();
                 if (pdfFilepath.StartsWith(HandlerConstants.ProtocolFile))
                 {
-                    // Keeps the two characters after the leading "//" as the drive and everything
-                    // from index 6 on, so "//C/Docs/a.pdf" becomes "C:" + "Docs/a.pdf". Shorter or
+                    // Keeps the character after the leading "//" as the drive and everything from
+                    // index 3 on, so "//C/Docs/a.pdf" becomes "C:" + "/Docs/a.pdf". Shorter or
                     // differently shaped strings are cut the same way or throw, which the catch
                     // below logs.
-                    pdfFilepath = pdfFilepath.Substring(2, 2) + HandlerConstants.Colon + pdfFilepath[6..];
+                    pdfFilepath = pdfFilepath.Substring(2, 1) + HandlerConstants.Colon + pdfFilepath[3..];
 
                     pdfFilepath = pdfFilepath.Replace('/', '\\');
                     var documentInfo = new DocumentInfo

@@ -31,7 +31,8 @@ namespace Plugins.CustomTitle
             // not missed.
             _subscriptions = appSettings.SafeSubscribe(SettingsChanged);
             // Applies the current setting once, since the subscription only reports later changes.
-            SettingsChanged(appSettingsSnapshot);
+            // A fresh snapshot, so a change since the one above is not undone.
+            SettingsChanged(appSettings.GetSnapshot());
         }
 
         private void SettingsChanged(IGlobalAppSettingsSnapshot settings)

@@ -215,9 +215,8 @@ namespace Plugins.CustomTitle {
           }
         });
 
-        // Splitting on Environment.NewLine alone means a file saved with bare '\n' line endings on
-        // Windows reads as a single line.
-        var lines = text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        // Lines end in "\r\n" or a bare '\n', whatever the system's own line ending.
+        var lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
         // A rule line needs a tab after at least one character; lines starting with '#' are
         // comments. Columns are process, title pattern, then optional document pattern, title
         // template, document template.

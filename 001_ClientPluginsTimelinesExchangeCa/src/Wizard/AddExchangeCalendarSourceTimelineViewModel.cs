@@ -165,9 +165,9 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
         if (State.EditedTimeline != null)
         {
             Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["ExchangeCalendarTimelineName"] : State.EditedTimeline.DisplayName;
-            // The interval is shown in seconds. For example, a 30-minute interval appears as
-            // "1800".
-            UpdateInterval = State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
+            // The interval is shown in minutes, the unit of the default. For example, a 30-minute
+            // interval appears as "30".
+            UpdateInterval = State.EditedTimeline.UpdateInterval.TotalMinutes.ToString();
             var timeline = (ExchangeCalendarTimeline)State.EditedTimeline;
             if (timeline.AccessToken != null)
             {
@@ -197,9 +197,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             IsRefreshing = true;
             _cancellationTokenSource = new CancellationTokenSource();
             ShowCancelButton = true;
-            // ConfigureAwait(false) lets the code after this await run off the UI thread, so the
-            // property changes that follow may be raised from a pool thread.
-            await _authentication.RefreshTokenSilentlyAsync(_refreshToken == false, _cancellationTokenSource.Token).ConfigureAwait(false);
+            await _authentication.RefreshTokenSilentlyAsync(_refreshToken == false, _cancellationTokenSource.Token);
             // Fetching today's events checks both sign-in and calendar access with the smallest
             // date range, a single day.
             await _office365CalendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date);
@@ -250,8 +248,8 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             ? (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, "")
             : (ExchangeCalendarTimeline)State.EditedTimeline;
         timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["ExchangeCalendarTimelineName"] : Title;
-        // Read back in seconds, the unit OnViewLoaded shows it in.
-        timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+        // Read back in minutes, the unit OnViewLoaded shows it in.
+        timeline.UpdateInterval = TimeSpan.FromMinutes(int.Parse(UpdateInterval));
         timeline.Color = GetTimelineColor();
         // The signed-in credentials, stored as Office365CalendarService stores a renewed token.
         _office365CalendarService.StoreCredentialsOnTimeline(timeline);

@@ -155,7 +155,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (!isNewTimeline)
             {
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current[nameof(ClientPluginText.GoogleCalendarTimelineName)] : State.EditedTimeline.DisplayName;
-                await FetchCalendarListAsync();
+                // Nothing awaits this async void handler, so a failed fetch is shown here.
+                try
+                {
+                    await FetchCalendarListAsync();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             // Authorizing is only offered for a new timeline. An edited timeline keeps the account
@@ -169,6 +177,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         /// </summary>
         async void OnAuthorize()
         {
+            // A new sign-in starts with no error, so an earlier failure does not hide a success.
+            // The field is cleared directly, as there is no error to show.
+            error = null;
+            OnPropertyChanged(nameof(Error));
             try
             {
                 IsRefreshing = true;
@@ -250,9 +262,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // Timelines saved here are refreshed every 15 minutes.
             edited.UpdateInterval = TimeSpan.FromMinutes(15);
 
-            var CalendarsToShow = CalendarList.Where(l => l.IsChecked).ToArray();
-            // An empty selection blocks moving on. The status panel is shown again so the error is
-            // visible.
+            var CalendarsToShow = (CalendarList ?? new GoogleCalendarListItem[0]).Where(l => l.IsChecked).ToArray();
+            // An empty selection, or no list after a failed fetch, blocks moving on. The status panel
+            // is shown again so the error is visible.
             if (!CalendarsToShow.Any())
             {
                 Error = new ArgumentException("Select calendar");
