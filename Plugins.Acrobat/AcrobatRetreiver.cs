@@ -36,7 +36,7 @@ public class AcrobatRetreiver : DocumentRetreiverBase
     {
         object activeAcroAVDoc = null;
         object pdfDoc = null;
-        object app = null;
+        object avDoc = null;
         object objAcroApp = null;
         try
         {
@@ -46,21 +46,21 @@ public class AcrobatRetreiver : DocumentRetreiverBase
 
 
             // Get the PDF name from AcroAVDoc
-            app = ExecuteMethod(objAcroApp, HandlerConstants.AcrobatGetAvDocMethod, BindingFlags.InvokeMethod);
+            avDoc = ExecuteMethod(objAcroApp, HandlerConstants.AcrobatGetAvDocMethod, BindingFlags.InvokeMethod);
 
             // A null result means Acrobat has no document open, so the chain of calls below would
             // have no object to start from.
-            if (app == null)
+            if (avDoc == null)
             {
                 ApplicationLog.WriteInfo("No Active Document", Array.Empty<object>());
                 return null;
             }
 
-            pdfDoc = ExecuteMethod(app, HandlerConstants.AcrobatGetPddocMethod, BindingFlags.InvokeMethod);
+            pdfDoc = ExecuteMethod(avDoc, HandlerConstants.AcrobatGetPddocMethod, BindingFlags.InvokeMethod);
             activeAcroAVDoc = ExecuteMethod(pdfDoc, HandlerConstants.AcrobatCoOpenMethod, BindingFlags.InvokeMethod);
 
             // Get the PDF fileName and path
-            var filePath = ExecuteMethod(activeAcroAVDoc, HandlerConstants.AcrobatGetTitirMethod, BindingFlags.GetProperty);
+            var filePath = ExecuteMethod(activeAcroAVDoc, HandlerConstants.AcrobatGetTitleMethod, BindingFlags.GetProperty);
 
             // Paths that are null or do not start with "//" fall through and give null.
             if (filePath != null)
@@ -75,13 +75,12 @@ public class AcrobatRetreiver : DocumentRetreiverBase
                     pdfFilepath = pdfFilepath.Substring(2, 1) + HandlerConstants.Colon + pdfFilepath[3..];
 
                     pdfFilepath = pdfFilepath.Replace('/', '\\');
-                    var documentInfo = new DocumentInfo
+                    return new DocumentInfo
                     {
                         DocumentGroupName = System.IO.Path.GetFileName(pdfFilepath),
                         DocumentName = pdfFilepath,
                         DocumentType = HandlerConstants.PdfDocumentType
                     };
-                    return documentInfo;
                 }
             }
         }
@@ -103,9 +102,9 @@ public class AcrobatRetreiver : DocumentRetreiverBase
                 Marshal.ReleaseComObject(pdfDoc);
             }
 
-            if (app != null)
+            if (avDoc != null)
             {
-                Marshal.ReleaseComObject(app);
+                Marshal.ReleaseComObject(avDoc);
             }
 
             if (objAcroApp != null)

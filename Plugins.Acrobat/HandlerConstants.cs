@@ -12,7 +12,7 @@ namespace Plugins.Acrobat
         public static string AcrobatGetAvDocMethod { get { return "GetActiveDoc"; } }
         public static string AcrobatGetPddocMethod { get { return "GetPDDoc"; } }
         public static string AcrobatCoOpenMethod { get { return "Open"; } }
-        public static string AcrobatGetTitirMethod { get { return "nameTitle"; } }
+        public static string AcrobatGetTitleMethod { get { return "nameTitle"; } }
 
         // PDF constants
         public static string Colon { get { return ":"; } }

@@ -21,18 +21,18 @@ public class InventorRetriever : DocumentRetreiverBase
     /// <inheritdoc />
     protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
     {
-        return ApplicationOnHandleResolveTimeout();
+        return GetOpenedDocument();
     }
 
-    private DocumentInfo? ApplicationOnHandleResolveTimeout()
+    private DocumentInfo? GetOpenedDocument()
     {
         DocumentInfo? info = null;
-        dynamic? invetor = null;
+        dynamic? inventor = null;
         try
         {
-            invetor = MarshalEx.GetActiveObject("Inventor.Application");
+            inventor = MarshalEx.GetActiveObject("Inventor.Application");
 
-            var activeDocument = ReflectionDynamicWrapperExtension.GetReflectProperty(invetor).ActiveDocument;
+            var activeDocument = ReflectionDynamicWrapperExtension.GetReflectProperty(inventor).ActiveDocument;
             var fullDocumentName = ReflectionDynamicWrapperExtension.GetReflectProperty(activeDocument).FullDocumentName;
 
             // A null or empty path yields no document, so nothing is recorded rather than an entry
@@ -53,8 +53,8 @@ public class InventorRetriever : DocumentRetreiverBase
         {
             // Releases the COM reference even when a property read throws, so the Inventor
             // reference is not kept alive by this process.
-            if (invetor != null)
-                Marshal.ReleaseComObject(invetor);
+            if (inventor != null)
+                Marshal.ReleaseComObject(inventor);
         }
 
         return info;

@@ -22,11 +22,11 @@ public class MsProjectRetriever : DocumentRetreiverBase
     {
         DocumentInfo? document = null;
 
-        object? obj = null;
+        object? application = null;
         try
         {
-            obj = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("MSProject.Application");
-            dynamic msproject = obj.AsDynamic();
+            application = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("MSProject.Application");
+            dynamic msproject = application.AsDynamic();
 
             dynamic activeProject = msproject.ActiveProject;
 
@@ -46,9 +46,9 @@ public class MsProjectRetriever : DocumentRetreiverBase
         }
         finally
         {
-            if (obj != null)
+            if (application != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
             }
         }
 

@@ -43,14 +43,14 @@ public class VisioRetriever : DocumentRetreiverBase
 
     protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
     {
-        return GetDocumntInfoFromCom();
+        return GetDocumentInfoFromCom();
     }
 
    
 
-    private DocumentInfo GetDocumntInfoFromCom()
+    private DocumentInfo GetDocumentInfoFromCom()
     {
-        DocumentInfo toRet = null;
+        DocumentInfo documentInfo = null;
         
         dynamic visioApplication = null;
         
@@ -63,13 +63,13 @@ public class VisioRetriever : DocumentRetreiverBase
             // returned rather than one with blank names.
             if(string.IsNullOrEmpty(fullName)) return null; //early exit
             
-            toRet = new DocumentInfo();
+            documentInfo = new DocumentInfo();
             
             // The group is the file name alone, e.g. "C:\Plans\Floor.vsdx" gives "Floor", so time
             // groups per file while DocumentName keeps the full path.
-            toRet.DocumentGroupName = Path.GetFileNameWithoutExtension(fullName);
-            toRet.DocumentName = fullName;
-            toRet.DocumentType = "File";
+            documentInfo.DocumentGroupName = Path.GetFileNameWithoutExtension(fullName);
+            documentInfo.DocumentName = fullName;
+            documentInfo.DocumentType = "File";
         }
         finally
         {
@@ -77,6 +77,6 @@ public class VisioRetriever : DocumentRetreiverBase
                 Marshal.ReleaseComObject(visioApplication);
         }
         
-        return toRet;
+        return documentInfo;
     }
 }
