@@ -32,12 +32,12 @@ namespace Plugins.CustomTitle {
 
     private TitleRule[] rules {
       get {
-        if (app == null) {
+        if (loadedRules == null) {
           // Local rules come before common ones so user entries take precedence. Union drops
           // duplicates by reference only, so identical text lines from both files both survive.
-          app = LoadRules(localRulesFilePath).Union(LoadRules(commonRulesFilePath)).ToArray();
+          loadedRules = LoadRules(localRulesFilePath).Union(LoadRules(commonRulesFilePath)).ToArray();
         }
-        return app;
+        return loadedRules;
       }
     }
 
@@ -52,7 +52,7 @@ namespace Plugins.CustomTitle {
     private readonly object lockObject = new object();
 
     private CustomTitleFileWatcher watcher;
-    private TitleRule[] app;
+    private TitleRule[] loadedRules;
     private string rulesFilePath;
     private string commonRulesFile;
 
@@ -83,21 +83,21 @@ namespace Plugins.CustomTitle {
           // non-empty group name wins; later rules for the same process are never tried once one
           // succeeds.
           foreach (var rule in rules.Where(r => string.Equals(application.ProcessName, r.ProcessName, StringComparison.InvariantCultureIgnoreCase))) {
-            var val1 = "";
-            var val2 = "";
+            var groupName = "";
+            var documentName = "";
             if (rule.TitleReplacement != null) {
               if (!TryMatchRegexTemplatesFromTitles(application.WindowTitle, rule.TitlePattern, rule.TitleReplacement, out var val)) {
                 continue;
               }
-              val1 = val;
+              groupName = val;
             }
             else {
               var match = Regex.Match(application.WindowTitle, rule.TitlePattern);
               if (match.Success && match.Groups.Count >= 2) {
                 // get first group that is nonempty, if any (useful when you want to match different patterns)
                 for (var i = 1; i < match.Groups.Count; i++) {
-                  val1 = match.Groups[i].ToString().Trim();
-                  if (!string.IsNullOrEmpty(val1)) {
+                  groupName = match.Groups[i].ToString().Trim();
+                  if (!string.IsNullOrEmpty(groupName)) {
                     break;
                   }
                 }
@@ -108,15 +108,15 @@ namespace Plugins.CustomTitle {
                 if (!TryMatchRegexTemplatesFromTitles(application.WindowTitle, rule.DocumentPattern, rule.DocumentReplacement, out var val)) {
                   continue;
                 }
-                val2 = val;
+                documentName = val;
               }
               else {
                 var match = Regex.Match(application.WindowTitle, rule.DocumentPattern);
                 if (match.Success && match.Groups.Count >= 2) {
                   // get first group that is nonempty, if any (useful when you want to match different patterns)
                   for (var i = 1; i < match.Groups.Count; i++) {
-                    val2 = match.Groups[i].ToString().Trim();
-                    if (!string.IsNullOrEmpty(val2)) {
+                    documentName = match.Groups[i].ToString().Trim();
+                    if (!string.IsNullOrEmpty(documentName)) {
                       break;
                     }
                   }
@@ -126,16 +126,16 @@ namespace Plugins.CustomTitle {
             else {
               // With no document pattern, the document name falls back to the group name, so one
               // capture drives both fields.
-              val2 = val1;
+              documentName = groupName;
             }
 
             // An empty group name means the rule did not really apply, so the loop moves on to the
             // next rule instead of returning.
-            if (!string.IsNullOrEmpty(val1)) {
+            if (!string.IsNullOrEmpty(groupName)) {
               if (jumpListRecentFileRetriever.IsEnabled) {
                 var (recentFilePathDocument, canCache) =
-                  jumpListRecentFileRetriever.GetRecentFilePathDocument(val1, application.ProcessId!.Value);
-                doc = new DocumentInfo { DocumentGroupName = val1, DocumentName = (recentFilePathDocument ?? val2), DocumentType = $"CustomProcessData1_v{Version.PluginVersion}" };
+                  jumpListRecentFileRetriever.GetRecentFilePathDocument(groupName, application.ProcessId!.Value);
+                doc = new DocumentInfo { DocumentGroupName = groupName, DocumentName = (recentFilePathDocument ?? documentName), DocumentType = $"CustomProcessData1_v{Version.PluginVersion}" };
                 if (canCache) {
                   // A jump-list miss is cached only once the retry limit is exceeded, so lookups
                   // keep retrying the recent-file resolution until then.
@@ -145,7 +145,7 @@ namespace Plugins.CustomTitle {
                 }
               }
               else {
-                doc = new DocumentInfo { DocumentGroupName = val1, DocumentName = val2, DocumentType = $"CustomProcessData1_v{Version.PluginVersion}" };
+                doc = new DocumentInfo { DocumentGroupName = groupName, DocumentName = documentName, DocumentType = $"CustomProcessData1_v{Version.PluginVersion}" };
                 cache.Cache(application, doc);
               }
 
@@ -162,14 +162,14 @@ namespace Plugins.CustomTitle {
     /// - Editor", pattern "(.*) - Editor", template "[$1]" gives "[a.txt]".
     /// </summary>
     private bool TryMatchRegexTemplatesFromTitles(string title, string windowTitleRegex, string template, out string result) {
-      var groupIndex = 0;
+      var matchCount = 0;
       // The counter records whether any match occurred; Regex.Replace alone returns the input
       // unchanged on no match, which would be indistinguishable from a real result.
       result = Regex.Replace(title, windowTitleRegex, m => {
-        groupIndex++;
+        matchCount++;
         return m.Result(template);
       });
-      return groupIndex > 0;
+      return matchCount > 0;
     }
 
     public void Dispose() {
@@ -202,7 +202,7 @@ namespace Plugins.CustomTitle {
       lock (lockObject) {
         // Clearing the array makes the next GetDocument reload both files under the same lock, so
         // a lookup never sees a half-built rule set.
-        app = null;
+        loadedRules = null;
       }
     }
 
@@ -243,7 +243,7 @@ namespace Plugins.CustomTitle {
     /// Missing, whitespace-only or empty columns become null, which is what marks an optional
     /// pattern or template as absent.
     /// </summary>
-    internal static string GetTrimmedPart(string[] x, int v) =>
-      x.Length > v && x[v]?.Trim() is { } str && !string.IsNullOrEmpty(str) ? str : null;
+    internal static string GetTrimmedPart(string[] parts, int index) =>
+      parts.Length > index && parts[index]?.Trim() is { } str && !string.IsNullOrEmpty(str) ? str : null;
   }
 }
