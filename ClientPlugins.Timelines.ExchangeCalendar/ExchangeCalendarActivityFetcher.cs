@@ -25,17 +25,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
-        private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly Office365CalendarService _office365CalendarService;
+        private readonly IPE _pe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory,
-            Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE pe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
-            _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _office365CalendarService = office365CalendarService;
+            _pe = pe;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -61,7 +61,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     () => _timelineEntityFactory.Create<Activity>(timeline),
                     WindowsDayStartShiftHelper.AsStartDateTime(date, dayStartShift),
                     WindowsDayStartShiftHelper.AsEndDateTime(date, dayStartShift),
-                    _office365CalenderService, _iIpe.Decrypt, dayStartShift);
+                    _office365CalendarService, _pe.Decrypt, dayStartShift);
                 foreach (var activity in events.OrderByDescending(a => a.EndTime))
                 {
                     yield return activity;

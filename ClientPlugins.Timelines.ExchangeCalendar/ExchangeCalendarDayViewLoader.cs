@@ -26,17 +26,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Credentials _credentials;
-        private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly Office365CalendarService _office365CalendarService;
+        private readonly IPE _pe;
         private readonly GlobalAppSettings _globalAppSettings;
 
         public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials,
-            Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+            Office365CalendarService office365CalendarService, IPE pe, GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
-            _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _office365CalendarService = office365CalendarService;
+            _pe = pe;
             _globalAppSettings = globalAppSettings;
         }
 
@@ -68,7 +68,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         timeline.CreateActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
                         // Keys come from the input dictionary, so there is exactly one result per
                         // timeline and no duplicates.
-                        loadResults[timeline] = new DayViewLoadResult(ExchangeCalendarImporter.GetEvents(exchangeTimeline, timeline.FindGroup, timeline.CreateActivity, fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt, dayStartShift), Array.Empty<Folder>(), null);
+                        loadResults[timeline] = new DayViewLoadResult(ExchangeCalendarImporter.GetEvents(exchangeTimeline, timeline.FindGroup, timeline.CreateActivity, fromLocalTime, toLocalTime, _office365CalendarService, _pe.Decrypt, dayStartShift), Array.Empty<Folder>(), null);
                     }
                     // On success the exception argument is always null.
                     onLoadComplete(loadResults, null);

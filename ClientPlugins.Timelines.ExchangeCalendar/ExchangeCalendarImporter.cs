@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// Stored credentials take priority: when both UserPassword and UserName exist, the
         /// Exchange service is used and the Office 365 token is never consulted.
         /// </summary>
-        public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
+        public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalendarService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
         {
             object passwordObject;
             if (timeline.Properties.TryGetValue("UserPassword", out passwordObject))
@@ -34,7 +34,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     // The fetch window reaches two days before and one day after the range so that
                     // shifted day starts and events overlapping the edges are still returned.
                     var events = ExchangeCalendarService.GetCalendarItems((string)userNameObject, decryptPassword((string)passwordObject), from.AddDays(-2), to.AddDays(1));
-                    return CreateExchangeFailActivities(getNewActivity, getNewGroup, events.ToArray(), from, to, dayStartShift);
+                    return CreateExchangeWebServicesActivities(getNewActivity, getNewGroup, events.ToArray(), from, to, dayStartShift);
                 }
             }
 
@@ -47,8 +47,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             // These calls block on their tasks; the mailbox time zone is fetched so event times
             // can be converted.
-            var result = office365CalenderService.GetCalendarItems(from.AddDays(-2), to.AddDays(1), timeline).Result;
-            var office365timeZone = office365CalenderService.GetTimezoneSetting(timeline).Result;
+            var result = office365CalendarService.GetCalendarItems(from.AddDays(-2), to.AddDays(1), timeline).Result;
+            var office365timeZone = office365CalendarService.GetTimezoneSetting(timeline).Result;
 
             return CreateExchangeActivities(getNewActivity, getNewGroup, result, from, to, dayStartShift, office365timeZone);
         }
@@ -119,7 +119,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// Same mapping for Exchange Web Services items, whose times are converted with ToLocalTime
         /// instead of a mailbox time zone.
         /// </summary>
-        private static Activity[] CreateExchangeFailActivities(Func<Activity> getNewActivity, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItemType[] events, DateTime from, DateTime to, TimeSpan dayStartShift)
+        private static Activity[] CreateExchangeWebServicesActivities(Func<Activity> getNewActivity, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, CalendarItemType[] events, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             var activities = new List<Activity>();
             var group = getNewGroup();

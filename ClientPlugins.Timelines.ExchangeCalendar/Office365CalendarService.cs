@@ -14,14 +14,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class Office365CalendarService
     {
         private readonly Office365Authentication _authentication;
-        private readonly Office365Credentials _globCredentials;
+        private readonly Office365Credentials _globalCredentials;
         private readonly TimelinesMessageClient _timelinesMessageClient;
         private readonly DataAccessApi _dataAccessApi;
 
-        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient,
+        public Office365CalendarService(Office365Credentials globalCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient,
             DataAccessApi dataAccessApi)
         {
-            _globCredentials = globCredentials;
+            _globalCredentials = globalCredentials;
             _authentication = authentication;
             _timelinesMessageClient = timelinesMessageClient;
             _dataAccessApi = dataAccessApi;
@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 // leaves in the shared credentials.
                 await CheckTokenRefreshAsync(timeline).ConfigureAwait(false);
 
-                return await _dataAccessApi.GetCalendarItems(_globCredentials.AccessToken, from, to).ConfigureAwait(false);
+                return await _dataAccessApi.GetCalendarItems(_globalCredentials.AccessToken, from, to).ConfigureAwait(false);
             }
         }
 
@@ -48,17 +48,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 await CheckTokenRefreshAsync(timeline).ConfigureAwait(false);
 
-                return await _dataAccessApi.GetCalendarTimeZoneSetting(_globCredentials.AccessToken).ConfigureAwait(false);
+                return await _dataAccessApi.GetCalendarTimeZoneSetting(_globalCredentials.AccessToken).ConfigureAwait(false);
             }
         }
 
         private async Task CheckTokenRefreshAsync(ExchangeCalendarTimeline timeline, CancellationToken cancellationToken = default)
         {
-            if (_globCredentials.ValidUntilUtc < DateTime.UtcNow.AddMinutes(2))
+            if (_globalCredentials.ValidUntilUtc < DateTime.UtcNow.AddMinutes(2))
             {
                 // With no cached token there is nothing to renew silently, so a full sign-in runs
                 // instead.
-                if (_globCredentials.SerializedTokenCache == null)
+                if (_globalCredentials.SerializedTokenCache == null)
                     await _authentication.AuthenticateAsync(cancellationToken).ConfigureAwait(false);
                 else
                     await _authentication.RefreshTokenSilentlyAsync(false, cancellationToken).ConfigureAwait(false);
@@ -86,12 +86,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         internal void StoreCredentialsOnTimeline(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = _globCredentials.AccessToken;
-            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globCredentials.ValidUntilUtc);
+            timeline.AccessToken = _globalCredentials.AccessToken;
+            timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_globalCredentials.ValidUntilUtc);
             // Each cache byte is widened to an int element, so byte 200 is stored as 200. The
             // array length stays the same.
-            timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(a => (int)a).ToArray();
-            timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
+            timeline.SerializedTokenCache = _globalCredentials.SerializedTokenCache.Select(a => (int)a).ToArray();
+            timeline.SerializedTokenCacheFormat = _globalCredentials.SerializedTokenCacheFormat;
         }
     }
 }

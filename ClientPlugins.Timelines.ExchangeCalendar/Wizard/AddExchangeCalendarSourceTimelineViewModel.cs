@@ -138,14 +138,14 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     /// input.
     /// </summary>
     public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication,
-        Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        Office365CalendarService office365CalendarService, IPE pe, GlobalAppSettings globalAppSettings)
     {
         _timelineFactory = timelineFactory;
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _authentication = authentication;
-        _office365CalendarService = office365CalenderService;
-        _pe = iIpe;
+        _office365CalendarService = office365CalendarService;
+        _pe = pe;
         _globalAppSettings = globalAppSettings;
         Name = Translation.Current["ExchangeCalendarTimelineName"];
         Title = Translation.Current["ExchangeCalendarTimelineName"];
@@ -234,10 +234,10 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
     }
 
     /// <summary>
-    /// Runs synchronously despite its name: it reads the outcome of the last connection test and,
-    /// when that succeeded, saves the page into a new or the edited timeline.
+    /// Reads the outcome of the last connection test and, when that succeeded, saves the page into
+    /// a new or the edited timeline.
     /// </summary>
-    private bool TestConnectionCommandAsync()
+    private bool SaveTimelineIfConnected()
     {
         if (!IsAuthSuccess)
         {
@@ -305,7 +305,7 @@ public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<Ti
             }
 
             // A failed connection blocks finishing and shows the status area with the error.
-            if (TestConnectionCommandAsync() == false)
+            if (SaveTimelineIfConnected() == false)
             {
                 ConnectionStatusVisible = true;
                 return false;
