@@ -33,16 +33,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             string query,
             DefaultNodeBehavior defaultNodeBehavior)
         {
-            // Iterators cannot capture this in local functions directly here, so a local copy is
-            // used.
-            GoogleCalendarActivityFetcher service = this;
             // The timeline must be a GoogleCalendarTimeline; any other type throws
             // InvalidCastException once enumeration starts.
             var eventTimeline = (GoogleCalendarTimeline)timeline;
             var timelineKey = eventTimeline.TimelineKey;
 
-            Group CreateGroup() => service._timelineEntityFactory.Create<Group>(timeline);
-            Activity CreateActivity() => service._timelineEntityFactory.Create<Activity>(timeline);
+            Group CreateGroup() => _timelineEntityFactory.Create<Group>(timeline);
+            Activity CreateActivity() => _timelineEntityFactory.Create<Activity>(timeline);
 
             var dayShiftAppSettings =
                 _globalAppSettings.GetSnapshot(null, false)

@@ -34,7 +34,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			{
 				try
 				{
-					foreach (Timeline timelineKey in timelinesWithTimestamps.Keys)
+					foreach (Timeline timeline in timelinesWithTimestamps.Keys)
 					{
 						try
 						{
@@ -43,38 +43,37 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 							// for others.
 							onLoadComplete(new Timeline[1]
 							{
-								timelineKey
+								timeline
 							}.ToDictionary((Timeline a) => a, delegate
 							{
-								GoogleCalendarImporter googleCalendarImporter = _googleCalendarImporter;
 								// The cast assumes every key is a GoogleCalendarTimeline; any
 								// other timeline type throws here and is reported as that
 								// timeline's error.
-								string text = ((GoogleCalendarTimeline)timelineKey).TimelineKey;
+								string timelineKey = ((GoogleCalendarTimeline)timeline).TimelineKey;
 								return new DayViewLoadResult(
-									googleCalendarImporter.GetEvents(text, () =>
-										_timelineEntityFactory.Create<Group>(timelineKey),
-										() => _timelineEntityFactory.Create<Activity>(timelineKey),
-										((GoogleCalendarTimeline)timelineKey).CalendarsToShow, fromLocalTime,
+									_googleCalendarImporter.GetEvents(timelineKey, () =>
+										_timelineEntityFactory.Create<Group>(timeline),
+										() => _timelineEntityFactory.Create<Activity>(timeline),
+										((GoogleCalendarTimeline)timeline).CalendarsToShow, fromLocalTime,
 										toLocalTime), Array.Empty<Folder>(), null);
 							}), null);
 						}
-						catch (Exception obj)
+						catch (Exception ex)
 						{
 							// On failure the timeline maps to a null result with the exception, so
 							// the caller can show the error for just that timeline.
 							onLoadComplete(new Timeline[1]
 							{
-								timelineKey
-							}.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj);
+								timeline
+							}.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), ex);
 						}
 					}
 				}
-				catch (Exception obj2)
+				catch (Exception ex)
 				{
 					// Reached only if enumeration itself fails; every timeline, including ones
 					// already reported, gets a null result with the error.
-					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), obj2);
+					onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary((Timeline a) => a, (Timeline a) => (DayViewLoadResult)null), ex);
 				}
 			});
 		}

@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 					group.DisplayName = x.Title;
 					group.DisplayKey = group.DisplayName;
 					group.Color = x.Color;
-					((TimelineEntity)group).SourceId = x.Id;
+					group.SourceId = x.Id;
 					// Read once per calendar so all-day filtering uses the current day-start
 					// setting.
 					DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
@@ -63,7 +63,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 						{
 							string description = a.Description;
 							Activity activity = createActivity();
-							((TimelineEntity)activity).SourceId = group.GroupId + "-" + a.Id;
+							activity.SourceId = group.GroupId + "-" + a.Id;
 							activity.DisplayName = a.Summary + ((!string.IsNullOrEmpty(a.Location)) ? (" @" + a.Location + "") : "");
 							activity.Group = group;
 							activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(description);

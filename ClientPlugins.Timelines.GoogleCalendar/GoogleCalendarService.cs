@@ -53,8 +53,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             {
                 // timelineKey is the store key, so each timeline keeps its own token; without a
                 // stored token the user is asked to sign in.
-                var credential = await GoogleWebAuthorizationBroker.AuthorizeAsync(clientSecrets, new[] { CalendarService.Scope.CalendarReadonly }, timelineKey, cancellationToken, dataStore, null).ConfigureAwait(ConstantTables.GetInt(3) != 0);
-                return credential;
+                return await GoogleWebAuthorizationBroker.AuthorizeAsync(clientSecrets, new[] { CalendarService.Scope.CalendarReadonly }, timelineKey, cancellationToken, dataStore, null).ConfigureAwait(ConstantTables.GetInt(3) != 0);
             }
             catch (ArgumentException)
             {
@@ -102,7 +101,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             return new CalendarService(new BaseClientService.Initializer
             {
-                HttpClientInitializer = (IConfigurableHttpClientInitializer)await GetCredentialsAsync(timelineKey, CancellationToken.None),
+                HttpClientInitializer = await GetCredentialsAsync(timelineKey, CancellationToken.None),
                 ApplicationName = StringLookup.GetString(36532)
             });
         }

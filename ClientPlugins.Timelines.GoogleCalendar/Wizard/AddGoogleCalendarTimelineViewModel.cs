@@ -262,16 +262,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // Timelines saved here are refreshed every 15 minutes.
             edited.UpdateInterval = TimeSpan.FromMinutes(15);
 
-            var CalendarsToShow = (CalendarList ?? new GoogleCalendarListItem[0]).Where(l => l.IsChecked).ToArray();
+            var calendarsToShow = (CalendarList ?? new GoogleCalendarListItem[0]).Where(l => l.IsChecked).ToArray();
             // An empty selection, or no list after a failed fetch, blocks moving on. The status panel
             // is shown again so the error is visible.
-            if (!CalendarsToShow.Any())
+            if (!calendarsToShow.Any())
             {
                 Error = new ArgumentException("Select calendar");
                 ConnectionStatusVisible = true;
                 return false;
             }
-            edited.CalendarsToShow = CalendarsToShow.Select(l=>l.Id).ToArray();
+            edited.CalendarsToShow = calendarsToShow.Select(l=>l.Id).ToArray();
             
             // The timeline is added or updated only after validation passes, so a failed save
             // leaves the wizard state untouched.
