@@ -56,7 +56,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 var result = new List<Activity>();
                 // Holds one group per client category plus the current calendar as the fallback
                 // group.
-                var defaultGroup = new OutlookGroups();
+                var outlookGroups = new OutlookGroups();
                 try
                 {
                     // If reading categories fails, the import still runs and every appointment
@@ -71,7 +71,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         group.Color = OutlookGroups.MapOutlookColorToColor((int)cat.GetType().InvokeMember("Color", BindingFlags.GetProperty, null, cat, Array.Empty<object>()));
                         group.DisplayKey = group.DisplayName;
                         group.SourceId = group.DisplayName;
-                        defaultGroup.Add(group);
+                        outlookGroups.Add(group);
                     }
                     Marshal.ReleaseComObject(categories);
                 }
@@ -81,7 +81,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 // Overlap filter: an item is kept when it starts on or before the range end and
                 // ends after the range start. The dates are written in the local short "g" format
                 // for the client to parse.
-                var fromString = "[Start] <= '" + to.ToString("g") + "' AND [End] > '" + from.ToString("g") + "'";
+                var filter = "[Start] <= '" + to.ToString("g") + "' AND [End] > '" + from.ToString("g") + "'";
                 foreach (var outlookCalendar in outlookCalendars)
                 {
                     // A calendar without an id uses the default folder, requested with the
@@ -95,12 +95,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     calendarGroup.DisplayKey = calendarGroup.DisplayName;
                     // The current calendar becomes the fallback group for category lookups,
                     // replacing the previous calendar's group.
-                    defaultGroup.SetDefaultGroup(calendarGroup);
+                    outlookGroups.SetDefaultGroup(calendarGroup);
                     // Sorting by Start and enabling IncludeRecurrences must happen before Restrict
                     // so recurring occurrences are expanded into separate items.
                     outlookItems.GetType().InvokeMember("Sort", BindingFlags.InvokeMethod, null, outlookItems, new object[] { "[Start]", false });
                     outlookItems.GetType().InvokeMember("IncludeRecurrences", BindingFlags.SetProperty, null, outlookItems, new object[] { true });
-                    var restrictItems = outlookItems.GetType().InvokeMember("Restrict", BindingFlags.InvokeMethod, null, outlookItems, new object[] { fromString });
+                    var restrictItems = outlookItems.GetType().InvokeMember("Restrict", BindingFlags.InvokeMethod, null, outlookItems, new object[] { filter });
                     var restrictItem = restrictItems.GetType().InvokeMember("GetFirst", BindingFlags.InvokeMethod, null, restrictItems, null);
                     var activityGroups = new Dictionary<string, Group>();
                     // Restrict can return items that only touch the range and, for recurrences,
@@ -126,7 +126,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             activity.DisplayName = restrictSubject + (!string.IsNullOrEmpty(location) ? $" ({location})" : "");
                             if (useCategories)
                             {
-                                activity.Group = defaultGroup.GetGroup(categories);
+                                activity.Group = outlookGroups.GetGroup(categories);
                             }
                             else
                             {
@@ -200,25 +200,25 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         public static List<OutlookCalendarFolder> GetAllCalendarFolders()
         {
-            var outlook = Type.GetTypeFromProgID("Outlook.Application");
-            var app = Activator.CreateInstance(outlook);
+            var outlookType = Type.GetTypeFromProgID("Outlook.Application");
+            var outlook = Activator.CreateInstance(outlookType);
             try
             {
-                var nameSpace = app.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, app, new object[] { "MAPI" });
-                var inbox = nameSpace.GetType().InvokeMember("Folders", BindingFlags.GetProperty, null, nameSpace, Array.Empty<object>());
+                var nameSpace = outlook.GetType().InvokeMember("GetNamespace", BindingFlags.InvokeMethod, null, outlook, new object[] { "MAPI" });
+                var folders = nameSpace.GetType().InvokeMember("Folders", BindingFlags.GetProperty, null, nameSpace, Array.Empty<object>());
 
                 var resultList = new List<OutlookCalendarFolder>();
-                GetFolders(resultList, "", inbox, 0);
+                GetFolders(resultList, "", folders, 0);
 
                 Marshal.ReleaseComObject(nameSpace);
-                Marshal.ReleaseComObject(inbox);
+                Marshal.ReleaseComObject(folders);
                 return resultList;
             }
             finally
             {
-                if (app != null)
+                if (outlook != null)
                 {
-                    Marshal.ReleaseComObject(app);
+                    Marshal.ReleaseComObject(outlook);
                 }
                 
             }
@@ -228,35 +228,35 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// Walks the folder tree depth-first and collects calendar folders with their path and
         /// entry id. The recursion depth limits the search.
         /// </summary>
-        private static void GetFolders(List<OutlookCalendarFolder> list, string parentFolder, object inbox, int recursion)
+        private static void GetFolders(List<OutlookCalendarFolder> list, string parentFolder, object folders, int depth)
         {
-            object f = inbox.GetType().InvokeMember("GetFirst", BindingFlags.InvokeMethod, null, inbox, null);
+            object folder = folders.GetType().InvokeMember("GetFirst", BindingFlags.InvokeMethod, null, folders, null);
 
-            while (f != null)
+            while (folder != null)
             {
                 try
                 {
-                    var defaultItemType = f.GetType().InvokeMember("DefaultItemType", BindingFlags.GetProperty, null, f, Array.Empty<object>());
-                    var name = f.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, f, Array.Empty<object>());
+                    var defaultItemType = folder.GetType().InvokeMember("DefaultItemType", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
+                    var name = folder.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
                     // DefaultItemType 1 marks a calendar folder.
                     if ((int)defaultItemType == 1)
                     {
-                        var entryId = f.GetType().InvokeMember("EntryID", BindingFlags.GetProperty, null, f, Array.Empty<object>());
+                        var entryId = folder.GetType().InvokeMember("EntryID", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
                         list.Add(new OutlookCalendarFolder() 
                         { 
                             Name = string.IsNullOrEmpty(parentFolder) ? name.ToString() : parentFolder + (@"\") + (name != null ? name.ToString() : null),
                             Id = entryId.ToString()
                         });
                     }
-                    var folders = f.GetType().InvokeMember("Folders", BindingFlags.GetProperty, null, f, Array.Empty<object>());
+                    var subfolders = folder.GetType().InvokeMember("Folders", BindingFlags.GetProperty, null, folder, Array.Empty<object>());
                     // Descends into calendar folders at any depth, but into other folders only at
                     // depths 0 and 1, such as stores and their top-level folders. This limits how
                     // far the tree is walked.
-                    if ((int)defaultItemType == 1 || recursion <= 1)
+                    if ((int)defaultItemType == 1 || depth <= 1)
                     {
-                        GetFolders(list, string.IsNullOrEmpty(parentFolder) ? name.ToString() : parentFolder + (@"\") + (name != null ? name.ToString() : null), folders, recursion + 1);
+                        GetFolders(list, string.IsNullOrEmpty(parentFolder) ? name.ToString() : parentFolder + (@"\") + (name != null ? name.ToString() : null), subfolders, depth + 1);
                     }
-                    Marshal.ReleaseComObject(folders);
+                    Marshal.ReleaseComObject(subfolders);
                 }
                 catch (Exception exc)
                 {
@@ -266,8 +266,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     // GetNext is called in finally so the loop advances even after an error;
                     // otherwise the same folder would be retried forever.
-                    Marshal.ReleaseComObject(f);
-                    f = inbox.GetType().InvokeMember("GetNext", BindingFlags.InvokeMethod, null, inbox, null);
+                    Marshal.ReleaseComObject(folder);
+                    folder = folders.GetType().InvokeMember("GetNext", BindingFlags.InvokeMethod, null, folders, null);
                 }
             }
         }
