@@ -41,10 +41,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             Group CreateGroup() => _timelineEntityFactory.Create<Group>(timeline);
             Activity CreateActivity() => _timelineEntityFactory.Create<Activity>(timeline);
 
-            var dayShiftAppSettings =
-                _globalAppSettings.GetSnapshot(null, false)
-                    .GetDayStartShift();
-            var windowsDayShift = (System.TimeSpan)dayShiftAppSettings;
+            var windowsDayShift = (System.TimeSpan)_globalAppSettings.GetSnapshot(null, false)
+                .GetDayStartShift();
             var calendars = eventTimeline.CalendarsToShow;
             // Walks days from endDate down to startDate inclusive, so the newest day is yielded
             // first; if startDate is after endDate, nothing is yielded.
